@@ -545,11 +545,11 @@ namespace Drameza.Server.PacketLib
                         break;
                 }
             }
-            if (this.m_rawDataLen < (num + 4))
+            if (this.m_rawDataLen < (num + 1))
             {
                 return false;
             }
-            int num4 = this.GetLength(num, 4);
+            int num4 = this.GetLength(num, 1);
             if (num4 < 0)
             {
                 return false;
@@ -623,7 +623,7 @@ namespace Drameza.Server.PacketLib
             }
             int length = url.Length;
             length += 3;
-            length = key.Length;
+            length += key.Length;
             length += 3;
             length++;
             if (!this.CheckBufferSize(1, 10 + length))
