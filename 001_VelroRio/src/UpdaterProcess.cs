@@ -85,8 +85,7 @@ namespace VelroRio{
 		public bool IsRunProcess()
 		{
 			// A cached process that has exited is dropped and reported as not running; with no
-			// cache the running processes are scanned, but this call still returns false, so a
-			// process found that way counts only on the next call.
+			// cache the running processes are scanned, and whether one was found is returned.
 			if (m_updaterProcess != null) {
 				if (m_updaterProcess.HasExited) {
 					m_updaterProcess = null;
@@ -98,7 +97,7 @@ namespace VelroRio{
 			{
 				m_updaterProcess = ResearchRunProcess();
 			}
-            return false;
+            return m_updaterProcess != null;
         }
 
 		/// <summary>

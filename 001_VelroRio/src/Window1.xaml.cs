@@ -114,8 +114,8 @@ namespace VelroRio
 		private void updateProcess_LostProcess()
 		{
 			// Runs when the monitored updater is gone. A "Cancel" end state offers the update
-			// again, "Proc" or "UNKNOWN" reports an abort, and any other value, including the
-			// "Unknown" default, closes the helper.
+			// again, "Proc" or "UNKNOWN" (also the default for a missing value) reports an abort,
+			// and any other value closes the helper.
 			string curEndState = GetRegValueEndState();
 
 			if (curEndState == REG_VALUE_CANCEL)
@@ -277,9 +277,9 @@ namespace VelroRio
         /// <returns></returns>
         private string GetRegValueEndState()
         {
-            // This default differs in case from "UNKNOWN", so a missing value is never treated as
-            // the unknown state in updateProcess_LostProcess.
-            string strEndState = "Unknown";
+            // A missing value reads as the unknown state, which updateProcess_LostProcess reports
+            // as an abort.
+            string strEndState = REG_VALUE_UNKNOWN;
 
             RegistryKey user = null;
             OpenRegistryHKML(ref user);
