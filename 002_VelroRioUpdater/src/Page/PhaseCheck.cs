@@ -175,10 +175,11 @@ namespace VelroRio.Updater.Page
 						    RaiseEvent_Ended( this, PageEventArgs.States.Abort );
 					}
 					break;
-				// Self-update does not set the no-abort flag, so leaving the page afterwards can
-				// still prompt for cancel while the thread is alive.
+				// Self-update sets the no-abort flag too, since the engine's thread is still alive
+				// inside Dispatcher.Invoke when the page is left.
 				case UpdateControlEventArgs.States.DoSelfUpdate:
 					{
+						m_threadEventRaise_NoAbort = true;
 						RaiseEvent_Ended( this, PageEventArgs.States.SelfUpdate );
 					}
 					break;
@@ -219,6 +220,7 @@ namespace VelroRio.Updater.Page
 					break;
 				case UpdateControlEventArgs.States.OnlySelfUpdate:
 					{
+						m_threadEventRaise_NoAbort = true;
 						RaiseEvent_Ended( this, PageEventArgs.States.OnlySelfUpdate );
 					}
 					break;
