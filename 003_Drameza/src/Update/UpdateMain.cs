@@ -84,22 +84,8 @@ namespace VelroRio.Control
 
 			string major, minor, url;
 			int delay;
-			int ret = AskVersion(out major, out minor, out delay);
-			if (IsStopped())
-			{
-				Raise(UpdateControlEventArgs.States.Abort);
+			if (IsResearchEnded(AskVersion(out major, out minor, out delay)))
 				return;
-			}
-			if (ret == 0)
-			{
-				Raise(UpdateControlEventArgs.States.Research, UpdateServerResult.DelayUpdate);
-				return;
-			}
-			if (ret != 1)
-			{
-				Raise(UpdateControlEventArgs.States.Error, ResultOfRequest(ret));
-				return;
-			}
 			if (!IsNewer(major, minor, GetSetting("Version")))
 			{
 				ReportPatch(false);
@@ -107,22 +93,8 @@ namespace VelroRio.Control
 				return;
 			}
 
-			ret = AskKeyAndURL(out url, out delay);
-			if (IsStopped())
-			{
-				Raise(UpdateControlEventArgs.States.Abort);
+			if (IsResearchEnded(AskKeyAndURL(out url, out delay)))
 				return;
-			}
-			if (ret == 0)
-			{
-				Raise(UpdateControlEventArgs.States.Research, UpdateServerResult.DelayUpdate);
-				return;
-			}
-			if (ret != 1)
-			{
-				Raise(UpdateControlEventArgs.States.Error, ResultOfRequest(ret));
-				return;
-			}
 
 			Uri manifestUri;
 			byte[] data;
@@ -170,6 +142,23 @@ namespace VelroRio.Control
 		}
 
 		/// <summary>
+		/// Raises what ends Research after a request, if anything does: an abort, a delay or a
+		/// failure.
+		/// </summary>
+		private bool IsResearchEnded(int ret)
+		{
+			if (IsStopped())
+				Raise(UpdateControlEventArgs.States.Abort);
+			else if (ret == 0)
+				Raise(UpdateControlEventArgs.States.Research, UpdateServerResult.DelayUpdate);
+			else if (ret != 1)
+				Raise(UpdateControlEventArgs.States.Error, ResultOfRequest(ret));
+			else
+				return false;
+			return true;
+		}
+
+		/// <summary>
 		/// Downloads, applies and finalizes the products of the update list that are not excepted.
 		/// </summary>
 		public void RunUpdate()
@@ -211,7 +200,7 @@ namespace VelroRio.Control
 				catch (Exception e)
 				{
 					UpdateLog.WriteLog(true, "Download failed: " + file + ": " + e.Message, UpdateServerResult.ErrorCannotDownloadFile);
-					Ask(comm => comm.ReportDownloadStatus(GetSetting("UniqueID"), oldVersion, newVersion, false, TIMEOUT));
+					Report(Ask(comm => comm.ReportDownloadStatus(GetSetting("UniqueID"), oldVersion, newVersion, false, TIMEOUT)), "download");
 					Raise(UpdateControlEventArgs.States.Error, IsConnectionLost(e) ? UpdateServerResult.Failure_ConnectionLose : UpdateServerResult.ErrorCannotDownloadFile);
 					return;
 				}
