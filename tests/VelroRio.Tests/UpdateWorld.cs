@@ -117,6 +117,14 @@ namespace VelroRio.Tests
 		{
 			Server.Stop();
 			Registry.LocalMachine.DeleteSubKeyTree(RegPath, false);
+			foreach (string parent in new[] { @"SOFTWARE\TALRETEC\Shared", @"SOFTWARE\TALRETEC" })
+			{
+				bool empty;
+				using (RegistryKey key = Registry.LocalMachine.OpenSubKey(parent))
+					empty = key != null && key.SubKeyCount == 0 && key.ValueCount == 0;
+				if (empty)
+					Registry.LocalMachine.DeleteSubKey(parent);
+			}
 			Directory.Delete(Root, true);
 		}
 	}
