@@ -185,58 +185,32 @@ namespace VelroRio.Control
 			SetSetting(REG_ENDSTATE, "Proc");
 
 			Raise(UpdateControlEventArgs.States.Message, UpdateServerResult.None, DoUpdateStep.Download);
-			for (int i = 0; i < products.Count; i++)
+			bool done = EachFile(products, file => Download(new Uri(m_manifestUri, file), Path.Combine(download, file)), (file, e) =>
 			{
-				if (IsStopped())
-				{
-					RaiseStopped();
-					return;
-				}
-				string file = products[i].Element.GetAttribute("file");
-				try
-				{
-					Download(new Uri(m_manifestUri, file), Path.Combine(download, file));
-				}
-				catch (Exception e)
-				{
-					UpdateLog.WriteLog(true, "Download failed: " + file + ": " + e.Message, UpdateServerResult.ErrorCannotDownloadFile);
-					Report(Ask(comm => comm.ReportDownloadStatus(GetSetting("UniqueID"), oldVersion, newVersion, false, TIMEOUT)), "download");
-					Raise(UpdateControlEventArgs.States.Error, IsConnectionLost(e) ? UpdateServerResult.Failure_ConnectionLose : UpdateServerResult.ErrorCannotDownloadFile);
-					return;
-				}
-				Raise(UpdateControlEventArgs.States.Progress, UpdateServerResult.None, (double)(i + 1) / products.Count);
-			}
-			Report(Ask(comm => comm.ReportDownloadStatus(GetSetting("UniqueID"), oldVersion, newVersion, true, TIMEOUT)), "download");
+				UpdateLog.WriteLog(true, "Download failed: " + file + ": " + e.Message, UpdateServerResult.ErrorCannotDownloadFile);
+				return IsConnectionLost(e) ? UpdateServerResult.Failure_ConnectionLose : UpdateServerResult.ErrorCannotDownloadFile;
+			});
+			if (done || !m_abort)	// not after the user's abort
+				Report(Ask(comm => comm.ReportDownloadStatus(GetSetting("UniqueID"), oldVersion, newVersion, done, TIMEOUT)), "download");
+			if (!done)
+				return;
 
 			Raise(UpdateControlEventArgs.States.Message, UpdateServerResult.None, DoUpdateStep.Apply);
-			for (int i = 0; i < products.Count; i++)
+			done = EachFile(products, file => Apply(path, work, file), (file, e) =>
 			{
-				if (IsStopped())
-				{
-					RaiseStopped();
-					return;
-				}
-				string file = products[i].Element.GetAttribute("file");
+				UpdateLog.WriteLog(true, "Apply failed: " + file + ": " + e.Message, UpdateServerResult.ErrorApplyCopy);
 				try
 				{
-					Apply(path, work, file);
+					RestoreBackups(path, work);
 				}
-				catch (Exception e)
+				catch (Exception restore)
 				{
-					UpdateLog.WriteLog(true, "Apply failed: " + file + ": " + e.Message, UpdateServerResult.ErrorApplyCopy);
-					try
-					{
-						RestoreBackups(path, work);
-					}
-					catch (Exception restore)
-					{
-						UpdateLog.WriteLog(true, "Restore failed: " + restore.Message, UpdateServerResult.ErrorApplyCopy);
-					}
-					Raise(UpdateControlEventArgs.States.Error, UpdateServerResult.ErrorApplyCopy);
-					return;
+					UpdateLog.WriteLog(true, "Restore failed: " + restore.Message, UpdateServerResult.ErrorApplyCopy);
 				}
-				Raise(UpdateControlEventArgs.States.Progress, UpdateServerResult.None, (double)(i + 1) / products.Count);
-			}
+				return UpdateServerResult.ErrorApplyCopy;
+			});
+			if (!done)
+				return;
 
 			if (IsStopped())
 			{
@@ -260,6 +234,35 @@ namespace VelroRio.Control
 			SetSetting(REG_ENDSTATE, "End");
 			Raise(UpdateControlEventArgs.States.Progress, UpdateServerResult.None, 1.0);
 			Raise(UpdateControlEventArgs.States.RolledBack);
+		}
+
+		/// <summary>
+		/// Runs the step on each product's file, with a Progress after each. False when Abort
+		/// stopped it (Completed is raised) or a step failed (Error is raised with the result that
+		/// failed gives).
+		/// </summary>
+		private bool EachFile(List<UpdateItem> products, Action<string> step, Func<string, Exception, UpdateServerResult> failed)
+		{
+			for (int i = 0; i < products.Count; i++)
+			{
+				if (IsStopped())
+				{
+					RaiseStopped();
+					return false;
+				}
+				string file = products[i].Element.GetAttribute("file");
+				try
+				{
+					step(file);
+				}
+				catch (Exception e)
+				{
+					Raise(UpdateControlEventArgs.States.Error, failed(file, e));
+					return false;
+				}
+				Raise(UpdateControlEventArgs.States.Progress, UpdateServerResult.None, (double)(i + 1) / products.Count);
+			}
+			return true;
 		}
 
 		/// <summary>
