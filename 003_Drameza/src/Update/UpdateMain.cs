@@ -578,10 +578,11 @@ namespace VelroRio.Control
 			string path = GetSetting("Path");
 			try
 			{
-				if (!string.IsNullOrEmpty(path) && Directory.Exists(WorkFolder(path)))
+				string work = string.IsNullOrEmpty(path) ? null : WorkFolder(path);
+				if (work != null && Directory.Exists(work))
 				{
-					RestoreBackups(path, WorkFolder(path));
-					Directory.Delete(WorkFolder(path), true);
+					RestoreBackups(path, work);
+					Directory.Delete(work, true);
 				}
 			}
 			catch (Exception e)
@@ -614,6 +615,7 @@ namespace VelroRio.Control
 		/// </summary>
 		private void SaveInstalled(string path)
 		{
+			XmlDocument previous = ReadInstalled(path);
 			XmlDocument installed = (XmlDocument)m_manifest.Clone();
 			installed.DocumentElement.RemoveAttribute("url");
 			foreach (XmlElement product in new List<XmlNode>(UpdateManifest.Products(installed).Cast<XmlNode>()))
@@ -621,7 +623,7 @@ namespace VelroRio.Control
 				if (product.GetAttribute("except") != "true")
 					continue;
 				product.RemoveAttribute("except");
-				string oldVersion = UpdateManifest.InstalledVersion(ReadInstalled(path), product.GetAttribute("name"));
+				string oldVersion = UpdateManifest.InstalledVersion(previous, product.GetAttribute("name"));
 				if (oldVersion == null)
 					product.ParentNode.RemoveChild(product);
 				else
