@@ -116,8 +116,8 @@ namespace VelroRio.Stubs
 			}
 		}
 
-		// ReceivePacket reads a closed socket as "no data yet", so readiness is asked first: a
-		// readable socket with nothing to read has been closed by the client.
+		// Readiness is asked first, so that an idle connection is closed: a readable socket with
+		// nothing to read has been closed by the client.
 		private static bool Receive(PacketComm comm, Socket sock, ref Packet00 pk)
 		{
 			if (!WaitData(sock))

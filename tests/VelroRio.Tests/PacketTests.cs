@@ -1,4 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Drameza.Server.PacketLib;
 using Drameza.Update;
 using VelroRio.Stubs;
@@ -101,11 +105,21 @@ namespace VelroRio.Tests
 			Assert.True(Transfer(failure).GetDataProductVersion(out first, out second, out error, out delay));
 			Assert.Equal(404, error);
 
+			bool force;
+			Assert.True(Transfer(failure).GetDataUpdateURLKeyFF(out first, out second, out force, out error, out delay));
+			Assert.Equal(404, error);
+			Assert.False(force);
+
 			Packet00 wait = new Packet00();
 			Assert.True(wait.MakeDataUpdateDelay(1440));
 			Assert.True(Transfer(wait).GetDataUpdateKeyAndURL(out first, out second, out error, out delay));
 			Assert.Equal(0, error);
 			Assert.Equal(1440, delay);
+			string major, minor;
+			int auth;
+			Assert.True(Transfer(wait).GetDataURL_Key_Version_Auth(out first, out second, out major, out minor, out auth, out error, out delay));
+			Assert.Equal(1440, delay);
+			Assert.Equal(0, auth);
 
 			Packet00 echo = new Packet00();
 			Assert.True(echo.MakeDataEcho(0));
@@ -139,6 +153,18 @@ namespace VelroRio.Tests
 				PacketComm nowhere = new PacketComm();
 				Assert.False(nowhere.OpenServer("127.0.0.1", UpdateWorld.FreePort()));
 				nowhere.Close();
+
+				// A server that reads the request and closes without a reply fails it at once.
+				TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+				silent.Start();
+				Task.Run(() => { using (Socket sock = silent.AcceptSocket()) sock.Receive(new byte[1024]); });
+				PacketComm closed = new PacketComm();
+				Assert.True(closed.OpenServer("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port));
+				Stopwatch watch = Stopwatch.StartNew();
+				Assert.Equal(-1, closed.GetProductVersion("UID-1", "Writer", "SERIAL-1", false, out major, out minor, out delay, 5));
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(4));
+				closed.Close();
+				silent.Stop();
 			}
 		}
 	}

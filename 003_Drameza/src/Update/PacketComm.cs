@@ -87,6 +87,9 @@ namespace Drameza.Update
 			   // sends and receives return at once and rely on the callers' polling loops. This is
 			   // also set when the connect failed.
 			   m_sock.Blocking = false;
+			   // A socket that did not connect is closed here, since Close leaves it alone.
+			   if (m_opened == false)
+					m_sock.Close();
 			   return ret;
 		  }
 		  public void SetAccept(System.Net.Sockets.Socket sock)
@@ -102,15 +105,14 @@ namespace Drameza.Update
 
 		  public void Close()
 		  {
-			   // Only a socket this instance connected itself is closed; an accepted socket is
-			   // left to whoever passed it in. The flags are reset either way, so a second Close
-			   // does nothing.
+			   // Only a socket this instance connected itself is closed, even after an error left
+			   // it disconnected; an accepted socket is left to whoever passed it in. The flags are
+			   // reset either way, so a second Close does nothing.
 			   if (m_accepted == false)
 			   {
 					if (m_opened == true)
 					{
-						 if (m_sock.Connected == true)
-							  m_sock.Close();
+						 m_sock.Close();
 					}
 
 			   }
@@ -244,6 +246,9 @@ namespace Drameza.Update
 			   try
 			   {
 					ret = sock.Receive(buf, idx, n, SocketFlags.None);
+					// No bytes for a read of n > 0 means the peer closed the connection.
+					if (ret == 0)
+						 ret = -1;
 
 			   }
 			   catch(SocketException e)

@@ -93,7 +93,7 @@ namespace Drameza.Server.PacketLib
             int length = 0;
             for (index = 0; index < fieldCount; index++)
             {
-                if (string.IsNullOrEmpty(fields[index]))
+                if (string.IsNullOrEmpty(fields[index]) || fields[index].Length > 99)
                 {
                     return false;
                 }
@@ -942,7 +942,7 @@ namespace Drameza.Server.PacketLib
             encodeKey = fields[1];
             ver_major = fields[2];
             ver_minor = fields[3];
-            auth_resp = Convert.ToInt32(fields[4]);
+            auth_resp = fields[4].Length == 0 ? 0 : Convert.ToInt32(fields[4]);
             return responsePacket;
         }
 
@@ -968,7 +968,7 @@ namespace Drameza.Server.PacketLib
             }
             url = fields[0];
             encodeKey = fields[1];
-            forceUpdate = flags[0];
+            forceUpdate = flags.Length > 0 && flags[0];
             return responsePacket;
         }
 
