@@ -10,7 +10,7 @@ namespace VelroRio.Updater
 		public static string ErrorCodeToMessage( UpdateServerResult result )
 		{
 			// The key is opened read-only and only to test whether it exists; the value is written
-			// through Registry.SetValue with the key's full path.
+			// through Registry.SetValue with the key's full path, and the key is then closed.
 			RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"Software\Talretec\Shared\VelroRio");
 			// Results without a code, such as None, NoUpdate and DelayUpdate, write an empty
 			// ErrCode, which overwrites the previous code.
@@ -168,7 +168,8 @@ namespace VelroRio.Updater
 			{
 				// Writing under HKEY_LOCAL_MACHINE normally needs administrator rights; without
 				// them SetValue throws.
-				Registry.SetValue(regKey.ToString(), "ErrCode", ErrorCode, RegistryValueKind.String);
+				using (regKey)
+					Registry.SetValue(regKey.ToString(), "ErrCode", ErrorCode, RegistryValueKind.String);
 			}
 
 			return MessageResult;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -36,8 +37,8 @@ namespace VelroRio.Updater.Page
         }
 
         /// <summary>
-        /// Drops the fraction by cutting the text at the first '.', e.g. 42.7 becomes 42. A culture
-        /// that uses ',' as the decimal separator, or exponent notation, makes int.Parse throw.
+        /// Drops the fraction by cutting the text at the first '.', e.g. 42.7 becomes 42. The text
+        /// is fixed-point in the invariant culture, so the separator is always '.'.
         /// </summary>
         public void SetProgress(double value)
         {
@@ -56,7 +57,7 @@ namespace VelroRio.Updater.Page
                 string strValue;
                 int index;
 
-                strValue = value.ToString();
+                strValue = value.ToString("F15", CultureInfo.InvariantCulture);
                 index = strValue.IndexOf(".");
                 if (1 <= index && index < strValue.Length)
                 {

@@ -80,8 +80,8 @@ namespace VelroRio.Updater.Page
         }
 
         /// <summary>
-        /// SelectedItem is null when the selection is cleared, and GetType then throws. An item of
-        /// any other type leaves uri null and it is still passed to Initialize.
+        /// A cleared selection (SelectedItem null), like an item of any other type, leaves uri null,
+        /// and it is still passed to Initialize.
         /// </summary>
         private void UpdateEndProduct_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -89,12 +89,12 @@ namespace VelroRio.Updater.Page
             ListView Selecteditem = sender as ListView;
             object obj = Selecteditem.SelectedItem;
 
-            if (obj.GetType() == typeof(EndCategoryItem))
+            if (obj?.GetType() == typeof(EndCategoryItem))
             {
                 EndCategoryItem item = obj as EndCategoryItem;
                 uri = item.GetInfoUrl();
             }
-            else if (obj.GetType() == typeof(EndUpdateItem))
+            else if (obj?.GetType() == typeof(EndUpdateItem))
             {
                 EndUpdateItem item = obj as EndUpdateItem;
                 uri = item.GetInfoUrl();

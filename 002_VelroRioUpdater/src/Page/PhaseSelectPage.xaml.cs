@@ -94,17 +94,16 @@ namespace VelroRio.Updater.Page
 		private void UpdateProduct_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			ListView selectUpdateListView = sender as ListView;
-			// SelectedItem can be null when the selection is cleared, in which case GetType()
-			// throws.
+			// SelectedItem is null when the selection is cleared; it leaves browseUri null too.
 			object   selectUpdateItem     = selectUpdateListView.SelectedItem;
 
 			System.Uri browseUri = null;
-			if ( selectUpdateItem.GetType() == typeof(SelectCategoryItem) )
+			if ( selectUpdateItem?.GetType() == typeof(SelectCategoryItem) )
 			{
 				SelectCategoryItem selectCategoryItem = selectUpdateItem as SelectCategoryItem;
 				browseUri = selectCategoryItem.GetInfoUrl();
 			}
-			else if ( selectUpdateItem.GetType() == typeof(SelectUpdateItem) )
+			else if ( selectUpdateItem?.GetType() == typeof(SelectUpdateItem) )
 			{
 				SelectUpdateItem updateItem = selectUpdateItem as SelectUpdateItem;
 				browseUri = updateItem.GetInfoUrl();
