@@ -124,8 +124,10 @@ namespace VelroRio
 				notifyTray.OnNotify(Tray.BALLOON_TYPE.Abort);
 			else if (curEndState == REG_VALUE_UNKNOWN)
 				notifyTray.OnNotify(Tray.BALLOON_TYPE.Abort);
-			else
+			else {
+				notifyTray.Visible(false);
 				Close();
+			}
 		}
 
 		/// <summary>
@@ -225,6 +227,7 @@ namespace VelroRio
 				else if (strCycletype == CYCLE_TYPES.Manual.ToString())
 					cycleType = CYCLE_TYPES.Manual;
 			}
+			user.Close();
 		}
 
 		/// <summary>
@@ -268,8 +271,10 @@ namespace VelroRio
 				m_timer.Interval = TimeSpan.FromMinutes(10);
 			} else if (validCheckResult > 0) {
 				m_timer.Interval = TimeSpan.FromMinutes(validCheckResult);
-			} else
+			} else {
+				notifyTray.Visible(false);
 				Close();
+			}
 		}
         /// <summary>
         /// FN : GetRegValueEndState
@@ -291,7 +296,7 @@ namespace VelroRio
                 {
                     strEndState = endState.ToString();
                 }
-                // The key is closed here, while InitializeCycle and InitializeRenewal leave theirs
+                // The key is closed here, as in InitializeCycle, while InitializeRenewal leaves its
                 // open.
                 user.Close();
             }
