@@ -30,11 +30,7 @@ namespace VelroRio
 		private readonly int BALLOON_TIMEOUT = 5000;
 		// event handler
 		public event Event_CommandClick CommandClick;
-		/// <summary>
-		/// Declared with the CommandClick delegate type; both delegates take no arguments, so
-		/// either fits.
-		/// </summary>
-		public event Event_CommandClick CommandExit;
+		public event Event_CommandExit CommandExit;
 		// properties
 		private NotifyIcon notifyIcon = new NotifyIcon();
 		private ContextMenu menu = null;

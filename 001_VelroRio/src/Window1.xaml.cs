@@ -136,7 +136,7 @@ namespace VelroRio
 		private void InitializeTray()
 		{
 			notifyTray.CommandClick += new Tray.Event_CommandClick(notifyTray_CommandClick);
-			notifyTray.CommandExit += new Tray.Event_CommandClick(notifyTray_CommandExit);
+			notifyTray.CommandExit += new Tray.Event_CommandExit(notifyTray_CommandExit);
 		}
 
 		/// <summary>
@@ -155,14 +155,14 @@ namespace VelroRio
 			DirectoryInfo CPUCheck32 = new DirectoryInfo(@"C:\Windows\System32");
 			DirectoryInfo CPUCheck64 = new DirectoryInfo(@"C:\Windows\SysWOW64");
 			
-			OpenRegistryHKML(ref user);
+			OpenRegistryHKLM(ref user);
 
 			if (user == null) return;
 			
 			object updateinfo = user.GetValue("UpdateRenewal");
 			if (updateinfo != null) {
-				string Udateinfovalue = updateinfo.ToString();
-				if (Udateinfovalue == "True" && dirInfo.Exists == true)
+				string updateInfoValue = updateinfo.ToString();
+				if (updateInfoValue == "True" && dirInfo.Exists == true)
 				{
 					Process.Start(@".\Temp\Renewal_AlviTro.exe", "/verysilent");
 					if (CPUCheck64.Exists == true)
@@ -170,7 +170,7 @@ namespace VelroRio
 					else
 						Process.Start(@"C:\Windows\System32\taskkill.exe", @"/f /im AlviTro.exe");
 				}
-				else if (Udateinfovalue == "False") return;                
+				else if (updateInfoValue == "False") return;                
 			}
 		}
 		#endregion
@@ -212,7 +212,7 @@ namespace VelroRio
             cycleType = CYCLE_TYPES.Manual;
 
 			RegistryKey user = null;
-			OpenRegistryHKML(ref user);
+			OpenRegistryHKLM(ref user);
 
 			if (user == null) return;
 
@@ -236,10 +236,7 @@ namespace VelroRio
 		/// <returns></returns>
 		private int UpdateCheck()
 		{
-            int nRetValue;
-            nRetValue = m_updateServer.IsOccurUpdate();
-
-            return nRetValue;
+            return m_updateServer.IsOccurUpdate();
         }
         /// <summary>
         /// FN : NotifyUpdate
@@ -287,7 +284,7 @@ namespace VelroRio
             string strEndState = REG_VALUE_UNKNOWN;
 
             RegistryKey user = null;
-            OpenRegistryHKML(ref user);
+            OpenRegistryHKLM(ref user);
 
             if (user != null)
             {
@@ -304,12 +301,12 @@ namespace VelroRio
             return strEndState;
         }
         /// <summary>
-        /// FN : OpenRegistryHKML(RegistryKey)<br/>
+        /// FN : OpenRegistryHKLM(RegistryKey)<br/>
         /// 로컬머신의 환경설정 레지스트리를 불러옵니다. 파라메터의 registry는 설정 이후 Close 합니다.
         /// </summary>
         /// <param name="registry"></param>
         /// <returns></returns>
-        private bool OpenRegistryHKML(ref RegistryKey registry)
+        private bool OpenRegistryHKLM(ref RegistryKey registry)
         {
             // Any key already passed in is closed first, so callers must not use it afterwards.
             if (registry != null)
