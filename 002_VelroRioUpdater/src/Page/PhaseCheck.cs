@@ -50,7 +50,7 @@ namespace VelroRio.Updater.Page
 
 		public override int GetVisibleButton()
 		{
-			return 1024;
+			return (int)PageButtonPosition.Cancel;
 		}
 
 		public override string GetMessageHead()
@@ -129,7 +129,7 @@ namespace VelroRio.Updater.Page
 			if( m_checkDuplicateClick == true )
 			    return;
 
-			if( clickBtnID == 1024 )
+			if( clickBtnID == (int)PageButtonPosition.Cancel )
 			{
 				// Only the button this page shows triggers cancel; the flag stays set once the
 				// cancel is accepted, so further clicks are ignored.

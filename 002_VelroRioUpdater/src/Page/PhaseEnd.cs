@@ -43,11 +43,11 @@ namespace VelroRio.Updater.Page
 			// Failed file download and the unlisted states share the same button set; only
 			// successful or user-ended outcomes use the other one.
 			if ( this.m_state == PageEventArgs.States.NoCompleteFileDownload )
-			    return 516;
+			    return (int)(PageButtonPosition.Retry | PageButtonPosition.Close);
 			else if ( this.m_state == PageEventArgs.States.Complete || this.m_state == PageEventArgs.States.NoUpdate || this.m_state == PageEventArgs.States.UserCancel )
-			    return 512;
+			    return (int)PageButtonPosition.Close;
 
-			return 516;
+			return (int)(PageButtonPosition.Retry | PageButtonPosition.Close);
 		}
 
 		/// <summary>

@@ -22,7 +22,7 @@ namespace VelroRio.Updater.Page
 
 		public override int GetVisibleButton()
 		{
-			return 514;
+			return (int)(PageButtonPosition.Ok | PageButtonPosition.Close);
 		}
 
 		public override string GetMessageHead()
@@ -56,7 +56,7 @@ namespace VelroRio.Updater.Page
 		}
 
 		/// <summary>
-		/// Only the button with ID 2 starts the update; the duplicate-click flag stays set after a
+		/// Only the Ok button starts the update; the duplicate-click flag stays set after a
 		/// successful hand-off to the next page.
 		/// </summary>
 		public override void OnClickButton( int clickBtnID )
@@ -64,7 +64,7 @@ namespace VelroRio.Updater.Page
 			if( m_checkDuplicateClick == true )
 			    return;
 
-			if( clickBtnID != 2 )
+			if( clickBtnID != (int)PageButtonPosition.Ok )
 			    return;
 
 			// The notice is informational only; the update continues for non-admin users after the
