@@ -101,12 +101,9 @@ namespace VelroRio.Updater
         private void App_SessionEnding(object sender, SessionEndingCancelEventArgs e)
         {
             // Cancel the session ending ... 
-            string msg = string.Format("{0}. End session?", e.ReasonSessionEnding);
             DialogBoxResult result = TalretecMsgBox.Show(VelroRio.Updater.Properties.Resources.Str_AppExit, DialogBoxType.DlgYesNo );
             // Any answer other than No, including a closed dialog, lets the session end.
-            MessageBoxResult mresult = (result == DialogBoxResult.ButtonNo) ? MessageBoxResult.No : MessageBoxResult.Yes;
-
-            if (mresult == MessageBoxResult.No)
+            if (result == DialogBoxResult.ButtonNo)
             {
                 e.Cancel = true;
                 return;

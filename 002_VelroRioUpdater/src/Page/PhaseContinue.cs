@@ -32,9 +32,7 @@ namespace VelroRio.Updater.Page
 
         private void EngineNotifyResult(UpdateControlEventArgs e)
         {
-            UpdateControlEventArgs.States state = e.State;
-
-            switch (state)
+            switch (e.State)
             {
                 case UpdateControlEventArgs.States.Error:
                     {

@@ -63,7 +63,7 @@ namespace VelroRio.Updater.Page
                 if (pkg.Except == true)
                     return;
   
-                EndUpdateItem eui = new EndUpdateItem(categoryItem, pkg as UpdateItem);
+                EndUpdateItem eui = new EndUpdateItem(categoryItem, pkg);
                 UpdateEndProduct.Items.Add(eui);
             }
             else if (obj.GetType() == typeof(Product))
@@ -72,7 +72,7 @@ namespace VelroRio.Updater.Page
                 if (prd.isShow() == false)
                     return;
 
-                EndUpdateItem eui = new EndUpdateItem(categoryItem, prd as Product);
+                EndUpdateItem eui = new EndUpdateItem(categoryItem, prd);
                 UpdateEndProduct.Items.Add(eui);
             }
 
