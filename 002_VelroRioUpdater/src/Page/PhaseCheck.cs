@@ -36,7 +36,7 @@ namespace VelroRio.Updater.Page
 		/// Latches true after the user confirmed cancel; OnAbort() then returns true at once
 		/// instead of showing the dialog a second time.
 		/// </summary>
-		private bool m_enbleAbort          = false;
+		private bool m_enableAbort         = false;
 
 		public PhaseCheck()
 		{
@@ -100,7 +100,7 @@ namespace VelroRio.Updater.Page
 
 			// Always returns false: closing is approved only on a later call after the abort has
 			// been confirmed and the Abort notification has ended the page.
-			if( m_enbleAbort == false || m_threadEventRaise_NoAbort == false )
+			if( m_enableAbort == false || m_threadEventRaise_NoAbort == false )
 			{
 				// Blocks button clicks while the confirmation dialog is open; cleared again if the
 				// user declines.
@@ -230,7 +230,7 @@ namespace VelroRio.Updater.Page
 		private bool OnAbort()
 		{
 			// Cancel was already confirmed; report success without a second dialog.
-			if( m_enbleAbort )
+			if( m_enableAbort )
 			    return true;
 
 			DialogBoxResult modalResult;
@@ -243,7 +243,7 @@ namespace VelroRio.Updater.Page
 			if ( modalResult == DialogBoxResult.Yes )
 			{
 				UpdateCore.GetInstance().GetServer().Abort();
-				m_enbleAbort = true;
+				m_enableAbort = true;
 				return true;
 			}
 

@@ -101,7 +101,7 @@ namespace VelroRio.Updater.Page
                 return true;
             }
 
-            if (m_enbleAbort == false || m_threadEventRaise_NoAbort == false)
+            if (m_enableAbort == false || m_threadEventRaise_NoAbort == false)
             {
                 // Blocks the Stop button while the exit prompt is open; it is cleared again only
                 // if the user declines.
@@ -177,25 +177,25 @@ namespace VelroRio.Updater.Page
         /// </summary>
         private bool OnAbort(AbortType type)
         {
-            if (m_enbleAbort == true)
+            if (m_enableAbort == true)
             {
                 return true;
             }
 
             UpdateCore.GetInstance().GetServer().HoldUpdate();
-            DialogBoxResult iRet;
+            DialogBoxResult modalResult;
             if (type == AbortType.System)
             {
-                iRet = TalretecMsgBox.Show(Updater.Properties.Resources.Str_AppExit, DialogBoxType.DlgYesNo);
+                modalResult = TalretecMsgBox.Show(Updater.Properties.Resources.Str_AppExit, DialogBoxType.DlgYesNo);
             }
             else
             {
-                iRet = TalretecMsgBox.Show(Updater.Properties.Resources.Str_Question_UpdateCancel, DialogBoxType.DlgYesNo);
+                modalResult = TalretecMsgBox.Show(Updater.Properties.Resources.Str_Question_UpdateCancel, DialogBoxType.DlgYesNo);
             }
-            if (iRet == DialogBoxResult.Yes)
+            if (modalResult == DialogBoxResult.Yes)
             {
                 UpdateCore.GetInstance().GetServer().Abort();
-                m_enbleAbort = true;
+                m_enableAbort = true;
 
                 return true;
             }
@@ -210,18 +210,18 @@ namespace VelroRio.Updater.Page
         /// </summary>
         private bool IsAbortRetry()
         {
-            if (m_enbleAbort == true)
+            if (m_enableAbort == true)
             {
                 return true;
             }
 
             UpdateCore.GetInstance().GetServer().HoldUpdate();
-            DialogBoxResult iRet = TalretecMsgBox.Show(Updater.Properties.Resources.ResStr_Error_DisconnectNetwork + "\n" + Updater.Properties.Resources.Str_Question_UpdateCancel
+            DialogBoxResult modalResult = TalretecMsgBox.Show(Updater.Properties.Resources.ResStr_Error_DisconnectNetwork + "\n" + Updater.Properties.Resources.Str_Question_UpdateCancel
                                                                                                      , DialogBoxType.DlgYesNo);            
-            if (iRet == DialogBoxResult.Yes)
+            if (modalResult == DialogBoxResult.Yes)
             {
                 UpdateCore.GetInstance().GetServer().Abort();
-                m_enbleAbort = true;
+                m_enableAbort = true;
 
                 return true;
             }
@@ -238,7 +238,7 @@ namespace VelroRio.Updater.Page
         private bool m_checkDuplicateClick = false;
         private bool m_isApproveClose = false;  //Close 동작 중 체크
 
-        private bool m_enbleAbort = false;
+        private bool m_enableAbort = false;
         
         /// <summary>
         /// Static copy of the current step's weight, so every instance writes the same shared

@@ -20,14 +20,14 @@ namespace VelroRio.Updater.Page
         /// <summary>
         /// Step whose row receives SetProgress values; it only moves forward.
         /// </summary>
-        private _Step m_stemp;
+        private _Step m_step;
 
         public PhaseDoUpdatePage()
         {
 
             InitializeComponent();
 
-            m_stemp = _Step.Download;
+            m_step = _Step.Download;
         }
 
         public override void OnApplyTemplate()
@@ -44,7 +44,7 @@ namespace VelroRio.Updater.Page
         {
             UpdateProgressItem item = null;
 
-            switch (m_stemp)
+            switch (m_step)
             {
                 case _Step.Download: item = StepDownload; break;
                 case _Step.Apply: item = StepApply; break;
@@ -73,17 +73,17 @@ namespace VelroRio.Updater.Page
         /// </summary>
         public void NextStep()
         {
-            switch (m_stemp)
+            switch (m_step)
             {
                 case _Step.Download:
                     StepDownload.ProgressPercent = 100;
                     StepApply.IsCurrentStep = true;
-                    m_stemp = _Step.Apply;
+                    m_step = _Step.Apply;
                     break;
                 case _Step.Apply:
                     StepApply.ProgressPercent = 100;
                     StepFinalize.IsCurrentStep = true;
-                    m_stemp = _Step.Finalize;
+                    m_step = _Step.Finalize;
                     break;
                 case _Step.Finalize:
                     StepFinalize.ProgressPercent = 100;

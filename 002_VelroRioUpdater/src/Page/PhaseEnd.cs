@@ -27,7 +27,7 @@ namespace VelroRio.Updater.Page
 			}
 		}
 
-		private PhaseEndPage m_comleteNoteUi;
+		private PhaseEndPage m_completeNoteUi;
 
 
 		public override PagePhase GetPhase()
@@ -76,7 +76,7 @@ namespace VelroRio.Updater.Page
 		{
 			// The list page exists only for Complete and NoUpdate, set in SetMessage, so
 			// SetMessage must run before Initialize.
-			if ( m_comleteNoteUi != null )
+			if ( m_completeNoteUi != null )
 			{
 				if ( m_state == PageEventArgs.States.Complete )
 				    SetUpdateEndProductItem();
@@ -94,8 +94,8 @@ namespace VelroRio.Updater.Page
 		{
 			UpdateLog.WriteLog( true, "DEBUG: Entering PhaseEnd.Begin()", UpdateServerResult.None );
 
-			if ( m_comleteNoteUi != null )
-			    m_comleteNoteUi.SelectItem();
+			if ( m_completeNoteUi != null )
+			    m_completeNoteUi.SelectItem();
 		}
 
 		/// <summary>
@@ -103,8 +103,8 @@ namespace VelroRio.Updater.Page
 		/// </summary>
 		public override void End()
 		{
-			if ( m_comleteNoteUi != null )
-			    m_comleteNoteUi.WebBrowserHide();
+			if ( m_completeNoteUi != null )
+			    m_completeNoteUi.WebBrowserHide();
 		}
 
 		/// <summary>
@@ -112,7 +112,7 @@ namespace VelroRio.Updater.Page
 		/// </summary>
 		public override UIElement GetUiElement()
 		{
-			return m_comleteNoteUi;
+			return m_completeNoteUi;
 		}
 
 #region Local Function
@@ -124,7 +124,7 @@ namespace VelroRio.Updater.Page
 
 			foreach ( object item in updateCategory )
 			{
-				EndCategoryItem updateCategoryItem = m_comleteNoteUi.AddCategoryItem( item );
+				EndCategoryItem updateCategoryItem = m_completeNoteUi.AddCategoryItem( item );
 				// Only UpdateItem categories get child rows; AddCategoryItem may return null for
 				// other entries.
 				if ( updateCategoryItem != null && item.GetType() == typeof(UpdateItem) )
@@ -133,7 +133,7 @@ namespace VelroRio.Updater.Page
 					ArrayList  displayProductList = displayCategory.GetProductList();
 
 					foreach ( object innerItem in displayProductList )
-						m_comleteNoteUi.AddUpdateItem( updateCategoryItem, innerItem );
+						m_completeNoteUi.AddUpdateItem( updateCategoryItem, innerItem );
 				}
 			}
 		}
@@ -148,7 +148,7 @@ namespace VelroRio.Updater.Page
 			{
 				foreach ( object item in installCategory )
 				{
-					EndCategoryItem updateCategoryItem = m_comleteNoteUi.AddCategoryItem( item );
+					EndCategoryItem updateCategoryItem = m_completeNoteUi.AddCategoryItem( item );
 
 					// Direct cast: every entry in the install list is expected to be an
 					// InstallItem; anything else throws InvalidCastException.
@@ -156,7 +156,7 @@ namespace VelroRio.Updater.Page
 					ArrayList   displayProductList = displayCategory.GetProductList();
 
 					foreach ( object innerItem in displayProductList )
-						m_comleteNoteUi.AddUpdateItem( updateCategoryItem, innerItem );
+						m_completeNoteUi.AddUpdateItem( updateCategoryItem, innerItem );
 				}
 			}
 		}
@@ -177,7 +177,7 @@ namespace VelroRio.Updater.Page
 					m_messageBody = "";
 					// A new page is created per call, so items from an earlier outcome are not
 					// carried over.
-					m_comleteNoteUi = new PhaseEndPage();
+					m_completeNoteUi = new PhaseEndPage();
 					break;
 
 				case PageEventArgs.States.Error:
@@ -208,7 +208,7 @@ namespace VelroRio.Updater.Page
 				case PageEventArgs.States.NoUpdate:
 					m_messageHead = UpdaterResource.Str_PageMessage_NoUpdate;
 					m_messageBody = "";
-					m_comleteNoteUi = new PhaseEndPage();
+					m_completeNoteUi = new PhaseEndPage();
 					break;
 
 				case PageEventArgs.States.Delay:

@@ -26,20 +26,20 @@ namespace VelroRio.Updater.Page
             
             if (obj.GetType() == typeof(UpdateItem))
             {
-                UpdateItem product = obj as UpdateItem;
+                UpdateItem category = obj as UpdateItem;
 
-                EndCategoryItem EndCategoryItem = new EndCategoryItem(product);
-                UpdateEndProduct.Items.Add(EndCategoryItem);
-                return EndCategoryItem;
+                EndCategoryItem categoryItem = new EndCategoryItem(category);
+                UpdateEndProduct.Items.Add(categoryItem);
+                return categoryItem;
                 
             }
             else if (obj.GetType() == typeof(InstallItem))
             {
-                InstallItem itall = obj as InstallItem;
+                InstallItem category = obj as InstallItem;
 
-                EndCategoryItem EndCategoryItem = new EndCategoryItem(itall);
-                UpdateEndProduct.Items.Add(EndCategoryItem);
-                return EndCategoryItem;
+                EndCategoryItem categoryItem = new EndCategoryItem(category);
+                UpdateEndProduct.Items.Add(categoryItem);
+                return categoryItem;
             }
             return null;
         }
@@ -86,8 +86,8 @@ namespace VelroRio.Updater.Page
         private void UpdateEndProduct_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             Uri uri = null;
-            ListView Selecteditem = sender as ListView;
-            object obj = Selecteditem.SelectedItem;
+            ListView updateEndListView = sender as ListView;
+            object obj = updateEndListView.SelectedItem;
 
             if (obj?.GetType() == typeof(EndCategoryItem))
             {

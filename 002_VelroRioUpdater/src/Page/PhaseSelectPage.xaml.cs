@@ -19,8 +19,8 @@ namespace VelroRio.Updater.Page
 			// receives null.
 			if(obj.GetType() == typeof(UpdateItem))
 			{
-				UpdateItem UpdateItem = obj as UpdateItem;
-				SelectCategoryItem categoryItem = new SelectCategoryItem(UpdateItem);
+				UpdateItem category = obj as UpdateItem;
+				SelectCategoryItem categoryItem = new SelectCategoryItem(category);
 
 				UpdateProduct.Items.Add(categoryItem);
 
@@ -36,17 +36,17 @@ namespace VelroRio.Updater.Page
 
 			if(obj.GetType() == typeof(UpdateItem))
 			{
-				UpdateItem UpdateItem = obj as UpdateItem;
+				UpdateItem product = obj as UpdateItem;
 
 				// Hidden products get no row in the list.
-				if(UpdateItem.IsShow() == false)
+				if(product.IsShow() == false)
 				    return;
 
-				SelectUpdateItem products = new SelectUpdateItem( categoryItem, UpdateItem );
+				SelectUpdateItem selectUpdateItem = new SelectUpdateItem( categoryItem, product );
 
-				products.Focusable = true;
+				selectUpdateItem.Focusable = true;
 
-				UpdateProduct.Items.Add(products);
+				UpdateProduct.Items.Add(selectUpdateItem);
 			}
 		}
 
