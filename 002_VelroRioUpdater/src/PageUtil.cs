@@ -108,8 +108,6 @@ namespace VelroRio.Updater
 				case UpdateServerResult.ErrorExternExecuteFileTimeOver:
 					MessageResult = UpdaterResource.ResStr_Error_TimeOverTerminateExternExecuteFile;
 					ErrorCode = "Error_TimerOver_Terminate_Extern_Execute_File";
-					// Both FTP failures show the same message but are told apart by the registry
-					// code.
 					break;
 
 				case UpdateServerResult.ErrorUserAbort:
@@ -147,6 +145,7 @@ namespace VelroRio.Updater
 					ErrorCode = "Error_Excute_IExplore";
 					break;
 
+				// Both FTP failures show the same message but are told apart by the registry code.
 				case UpdateServerResult.ErrorCannotConnectFTPServer:
 					MessageResult = UpdaterResource.ResStr_Error_Fail_Ftp_Init;
 					ErrorCode = "Error_Fail_FTP_Host";
