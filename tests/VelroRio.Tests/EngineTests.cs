@@ -79,7 +79,7 @@ namespace VelroRio.Tests
 				ArrayList categories = engine.GetUpdateList();
 				Assert.Equal(new[] { "Office", "Tools" }, categories.Cast<UpdateItem>().Select(c => c.GetName()));
 				UpdateItem office = (UpdateItem)categories[0];
-				Assert.Equal(new Uri("http://localhost/office.html"), office.GetUpdaetInfoUri());
+				Assert.Equal(new Uri("http://localhost/office.html"), office.GetUpdateInfoUri());
 				Assert.Equal(new[] { "Writer 9.1 9.2", "Sheet 9.1 9.2" },
 					office.GetProductList().Cast<UpdateItem>().Select(p => p.GetName() + " " + p.GetOldVersion() + " " + p.GetNewVersion()));
 				Assert.Null(Product(engine, "Paint").GetOldVersion());

@@ -15,7 +15,7 @@ namespace VelroRio.Updater.Page
 		{
 			InitializeComponent();
 			CategoryNameText.Text = category.GetName();
-			m_infoUri = category.GetUpdaetInfoUri();
+			m_infoUri = category.GetUpdateInfoUri();
 		}
 
 		public EndCategoryItem(InstallItem category)

@@ -18,7 +18,7 @@ namespace VelroRio.Updater.Page
 			m_categoryItem = categoryItem;
 			ProductNameText.Text = product.GetName();
 			VersionText.Text = product.GetNewVersion();
-			m_infoUri = product.GetUpdaetInfoUri();
+			m_infoUri = product.GetUpdateInfoUri();
 		}
 
 		public EndUpdateItem(EndCategoryItem categoryItem, Product product)

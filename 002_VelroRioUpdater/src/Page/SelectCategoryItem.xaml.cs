@@ -44,7 +44,7 @@ namespace VelroRio.Updater.Page
         {
             if (m_productInfo != null)
             {
-                return m_productInfo.GetUpdaetInfoUri();
+                return m_productInfo.GetUpdateInfoUri();
             }
 
             return null;

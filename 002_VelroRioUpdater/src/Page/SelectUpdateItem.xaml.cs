@@ -51,7 +51,7 @@ namespace VelroRio.Updater.Page
 		/// <summary>The product's info page, or its category's when it has none.</summary>
 		public Uri GetInfoUrl()
 		{
-			return m_productInfo.GetUpdaetInfoUri() ?? m_categoryItem.GetInfoUrl();
+			return m_productInfo.GetUpdateInfoUri() ?? m_categoryItem.GetInfoUrl();
 		}
 	}
 }

@@ -39,7 +39,7 @@ namespace VelroRio.Control
 			return m_name;
 		}
 
-		public Uri GetUpdaetInfoUri()
+		public Uri GetUpdateInfoUri()
 		{
 			return m_infoUri;
 		}
