@@ -254,10 +254,10 @@ namespace Drameza.Update
 			   catch(SocketException e)
 			   {
 					int err = e.ErrorCode;
-					// 10035 is the Winsock would-block code. On this non-blocking socket it means
-					// no data is ready yet, so it maps to 0 and the caller polls again. Other
-					// socket errors come back negated so they stay below zero.
-					if (err == 10035)
+					// On this non-blocking socket would-block means no data is ready yet, so it
+					// maps to 0 and the caller polls again. Other socket errors come back negated
+					// so they stay below zero.
+					if (err == (int)SocketError.WouldBlock)
 						 ret = 0;
 					else
 						 ret = -err;
@@ -290,9 +290,9 @@ namespace Drameza.Update
 			   catch(SocketException e)
 			   {
 					int err = e.ErrorCode;
-					// Same mapping as on receive: would-block (10035) reports 0 bytes sent, so the
-					// caller retries from the same index. Other errors return as negative codes.
-					if (err == 10035)
+					// Same mapping as on receive: would-block reports 0 bytes sent, so the caller
+					// retries from the same index. Other errors return as negative codes.
+					if (err == (int)SocketError.WouldBlock)
 						 ret = 0;
 					else
 						 ret = -err;
