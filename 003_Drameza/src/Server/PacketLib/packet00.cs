@@ -60,7 +60,7 @@ namespace Drameza.Server.PacketLib
 
         public void SetDataLength(int length)
         {
-            if (this.CheckBufferSize(0, length))
+            if (this.CheckBufferSize(_HS_PK00_BUF_COMM, length))
             {
                 this.m_commDataLen = length;
             }
@@ -68,7 +68,7 @@ namespace Drameza.Server.PacketLib
 
         public bool SetBufferSize(int newSize)
         {
-            return this.CheckBufferSize(0, newSize);
+            return this.CheckBufferSize(_HS_PK00_BUF_COMM, newSize);
         }
 
         public bool GetCommandKind(out int command, out int kind)
@@ -101,7 +101,7 @@ namespace Drameza.Server.PacketLib
             }
             length++;
             length += flags.Length;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
@@ -109,7 +109,7 @@ namespace Drameza.Server.PacketLib
             this.m_command = command;
             this.m_kind = kind;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             for (index = 0; index < fieldCount; index++)
             {
                 length = fields[index].Length;
@@ -312,15 +312,15 @@ namespace Drameza.Server.PacketLib
         {
             this.m_dataOK = false;
             int length = 3;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x65;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             this.SetLength(this.m_rawDataLen, error, 3);
             this.m_rawDataLen += 3;
             this.SetEnding();
@@ -342,15 +342,15 @@ namespace Drameza.Server.PacketLib
             int length = url.Length;
             length += 3;
             length++;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x61;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             length = url.Length;
             this.SetLength(this.m_rawDataLen, length, 3);
             this.m_rawDataLen += 3;
@@ -369,15 +369,15 @@ namespace Drameza.Server.PacketLib
         {
             this.m_dataOK = false;
             int length = 11;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x6e;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             this.SetEnding();
             if (!this.MakeCommBuf())
             {
@@ -402,15 +402,15 @@ namespace Drameza.Server.PacketLib
                 length += 2 + strArray[index].Length;
             }
             length++;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x71;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             for (index = 0; index < 4; index++)
             {
                 length = strArray[index].Length;
@@ -581,15 +581,15 @@ namespace Drameza.Server.PacketLib
             }
             length++;
             length++;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x72;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             for (index = 0; index < 3; index++)
             {
                 length = strArray[index].Length;
@@ -626,15 +626,15 @@ namespace Drameza.Server.PacketLib
             length += key.Length;
             length += 3;
             length++;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x73;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             length = url.Length;
             this.SetLength(this.m_rawDataLen, length, 3);
             this.m_rawDataLen += 3;
@@ -765,15 +765,15 @@ namespace Drameza.Server.PacketLib
             }
             length++;
             length++;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x76;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             for (index = 0; index < 3; index++)
             {
                 length = strArray[index].Length;
@@ -979,15 +979,15 @@ namespace Drameza.Server.PacketLib
             length += 4;
             length++;
             length++;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x70;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, uniqueID, 2);
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, curPatch, 2);
             byte[] dat = new byte[2];
@@ -1083,15 +1083,15 @@ namespace Drameza.Server.PacketLib
             length += 6;
             length++;
             length++;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 100;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, uniqueID, 2);
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, curPatch, 2);
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, newPatch, 2);
@@ -1210,15 +1210,15 @@ namespace Drameza.Server.PacketLib
             length += 6;
             length++;
             length++;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x75;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, uniqueID, 2);
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, curPatch, 2);
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, newPatch, 2);
@@ -1248,15 +1248,15 @@ namespace Drameza.Server.PacketLib
             length += 6;
             length++;
             length++;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x6c;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, uniqueID, 2);
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, serial, 2);
             this.m_rawDataLen += this.SetStringLength(this.m_rawDataLen, netfficeID, 2);
@@ -1383,15 +1383,15 @@ namespace Drameza.Server.PacketLib
         {
             this.m_dataOK = false;
             int length = 4;
-            if (!this.CheckBufferSize(1, 10 + length))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, _HS_DAT_AREA_I + length))
             {
                 return false;
             }
             this.SetCode();
-            this.m_command = 0x55;
+            this.m_command = _HS_PK00_COMMAND_URL;
             this.m_kind = 0x77;
             this.SetCommands(this.m_command, this.m_kind);
-            this.m_rawDataLen = 10;
+            this.m_rawDataLen = _HS_DAT_AREA_I;
             this.SetLength(this.m_rawDataLen, delay, 4);
             this.m_rawDataLen += 4;
             this.SetEnding();
@@ -1434,7 +1434,7 @@ namespace Drameza.Server.PacketLib
             try
             {
                 int size;
-                if (kind == 0)
+                if (kind == _HS_PK00_BUF_COMM)
                 {
                     if (this.m_commBufSize < newSize)
                     {
@@ -1444,7 +1444,7 @@ namespace Drameza.Server.PacketLib
                     }
                     return flag;
                 }
-                if (kind == 1)
+                if (kind == _HS_PK00_BUF_RAW)
                 {
                     if (this.m_rawBufSize < newSize)
                     {
@@ -1482,34 +1482,34 @@ namespace Drameza.Server.PacketLib
                 num2 = (num2 * 10) + num4;
             }
             this.m_length = num2;
-            this.m_code = this.AnalNumChar(this.CommBuf[4]);
+            this.m_code = this.AnalNumChar(this.CommBuf[_HS_CLS_AREA_I]);
             switch ((this.m_code % 5))
             {
                 case 0:
                     for (index = 0; index < 3; index++)
                     {
-                        this.m_cd[index] = this.CommBuf[5 + index];
+                        this.m_cd[index] = this.CommBuf[_HS_CD1_AREA_I + index];
                     }
                     break;
 
                 case 1:
                     for (index = 0; index < 3; index++)
                     {
-                        this.m_cd[index] = this.AnalNumChar(this.CommBuf[5 + index]);
+                        this.m_cd[index] = this.AnalNumChar(this.CommBuf[_HS_CD1_AREA_I + index]);
                     }
                     break;
 
                 case 2:
                     for (index = 0; index < 3; index++)
                     {
-                        this.m_cd[index] = this.AnalNumChar(this.CommBuf[5 + index]);
+                        this.m_cd[index] = this.AnalNumChar(this.CommBuf[_HS_CD1_AREA_I + index]);
                     }
                     break;
 
                 case 3:
                     for (index = 0; index < 3; index++)
                     {
-                        this.m_cd[index] = this.CommBuf[5 + index];
+                        this.m_cd[index] = this.CommBuf[_HS_CD1_AREA_I + index];
                     }
                     break;
 
@@ -1517,7 +1517,7 @@ namespace Drameza.Server.PacketLib
                 default:
                     for (index = 0; index < 3; index++)
                     {
-                        this.m_cd[index] = this.AnalNumChar(this.CommBuf[5 + index]);
+                        this.m_cd[index] = this.AnalNumChar(this.CommBuf[_HS_CD1_AREA_I + index]);
                     }
                     break;
             }
@@ -1530,7 +1530,7 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            if (!this.CheckBufferSize(1, this.m_commDataLen + 1))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_RAW, this.m_commDataLen + 1))
             {
                 return false;
             }
@@ -1548,8 +1548,8 @@ namespace Drameza.Server.PacketLib
                 this.m_rawDataLen++;
             }
             this.m_rawBuf[this.m_rawDataLen] = 0;
-            this.m_command = this.AnalData(8, this.m_rawBuf[8]);
-            this.m_kind = this.AnalData(9, this.m_rawBuf[9]);
+            this.m_command = this.AnalData(_HS_COM_AREA_I, this.m_rawBuf[_HS_COM_AREA_I]);
+            this.m_kind = this.AnalData(_HS_SUB_AREA_I, this.m_rawBuf[_HS_SUB_AREA_I]);
             this.m_dataOK = true;
             return true;
         }
@@ -1663,7 +1663,7 @@ namespace Drameza.Server.PacketLib
         {
             int index;
             this.m_code = this.Selector(10);
-            this.m_rawBuf[4] = (byte)this.MakeNumChar(this.m_code);
+            this.m_rawBuf[_HS_CLS_AREA_I] = (byte)this.MakeNumChar(this.m_code);
             switch ((this.m_code % 5))
             {
                 case 0:
@@ -1672,7 +1672,7 @@ namespace Drameza.Server.PacketLib
                         int num3 = this.Selector(0xbc);
                         int num5 = (num3 < 0x5e) ? (0x21 + num3) : (0xa1 + (num3 - 0x5e));
                         this.m_cd[index] = num5;
-                        this.m_rawBuf[5 + index] = (byte)num5;
+                        this.m_rawBuf[_HS_CD1_AREA_I + index] = (byte)num5;
                     }
                     return;
 
@@ -1680,7 +1680,7 @@ namespace Drameza.Server.PacketLib
                     for (index = 0; index < 3; index++)
                     {
                         this.m_cd[index] = this.Selector(8);
-                        this.m_rawBuf[5 + index] = (byte)this.MakeNumChar(this.m_cd[index]);
+                        this.m_rawBuf[_HS_CD1_AREA_I + index] = (byte)this.MakeNumChar(this.m_cd[index]);
                     }
                     return;
 
@@ -1688,7 +1688,7 @@ namespace Drameza.Server.PacketLib
                     for (index = 0; index < 3; index++)
                     {
                         this.m_cd[index] = this.Selector(8);
-                        this.m_rawBuf[5 + index] = (byte)this.MakeNumChar(this.m_cd[index]);
+                        this.m_rawBuf[_HS_CD1_AREA_I + index] = (byte)this.MakeNumChar(this.m_cd[index]);
                     }
                     return;
 
@@ -1698,7 +1698,7 @@ namespace Drameza.Server.PacketLib
                         int num6 = this.Selector(0xbc);
                         int num8 = (num6 < 0x5e) ? (0x21 + num6) : (0xa1 + (num6 - 0x5e));
                         this.m_cd[index] = num8;
-                        this.m_rawBuf[5 + index] = (byte)num8;
+                        this.m_rawBuf[_HS_CD1_AREA_I + index] = (byte)num8;
                     }
                     return;
 
@@ -1717,7 +1717,7 @@ namespace Drameza.Server.PacketLib
                     this.m_cd[2] = num11;
                     for (index = 0; index < 3; index++)
                     {
-                        this.m_rawBuf[5 + index] = (byte)this.MakeNumChar(this.m_cd[index]);
+                        this.m_rawBuf[_HS_CD1_AREA_I + index] = (byte)this.MakeNumChar(this.m_cd[index]);
                     }
                     return;
                 }
@@ -1726,8 +1726,8 @@ namespace Drameza.Server.PacketLib
 
         private void SetCommands(int cmd, int kind)
         {
-            this.m_rawBuf[8] = (byte)this.MakeData(8, (byte)cmd);
-            this.m_rawBuf[9] = (byte)this.MakeData(9, (byte)kind);
+            this.m_rawBuf[_HS_COM_AREA_I] = (byte)this.MakeData(_HS_COM_AREA_I, (byte)cmd);
+            this.m_rawBuf[_HS_SUB_AREA_I] = (byte)this.MakeData(_HS_SUB_AREA_I, (byte)kind);
         }
 
         private void SetEnding()
@@ -1737,7 +1737,7 @@ namespace Drameza.Server.PacketLib
 
         private int MakeData(int idx, byte data)
         {
-            idx -= 8;
+            idx -= _HS_DEC_AREA_I;
             int num = idx % 3;
             int num2 = this.m_cd[num];
             if (this.m_code >= 5)
@@ -1865,7 +1865,7 @@ namespace Drameza.Server.PacketLib
         private int AnalData(int idx, byte ch)
         {
             int num = 0;
-            idx -= 8;
+            idx -= _HS_DEC_AREA_I;
             int num2 = idx % 3;
             int num3 = this.m_cd[num2];
             if (this.m_code >= 5)
@@ -1993,7 +1993,7 @@ namespace Drameza.Server.PacketLib
 
         private bool MakeCommBuf()
         {
-            if (!this.CheckBufferSize(0, (this.m_rawDataLen * 2) + 1))
+            if (!this.CheckBufferSize(_HS_PK00_BUF_COMM, (this.m_rawDataLen * 2) + 1))
             {
                 return false;
             }
