@@ -120,16 +120,16 @@ namespace Drameza.Server.PacketLib
             }
             for (index = 0; index < flagCount; index++)
             {
-                int num;
+                int flagValue;
                 if (flags[index])
                 {
-                    num = 1;
+                    flagValue = 1;
                 }
                 else
                 {
-                    num = 0;
+                    flagValue = 0;
                 }
-                this.SetLength(this.m_rawDataLen, num, 1);
+                this.SetLength(this.m_rawDataLen, flagValue, 1);
                 this.m_rawDataLen++;
             }
             this.SetEnding();
@@ -146,9 +146,9 @@ namespace Drameza.Server.PacketLib
             int index;
             int length;
             System.Collections.Generic.List<string> data = new System.Collections.Generic.List<string>();
-            System.Collections.Generic.List<bool> list2 = new System.Collections.Generic.List<bool>();
+            System.Collections.Generic.List<bool> flagList = new System.Collections.Generic.List<bool>();
             fields = data.ToArray();
-            flags = list2.ToArray();
+            flags = flagList.ToArray();
             error = 0;
             delayTime = 0;
             Console.WriteLine("0");
@@ -159,7 +159,7 @@ namespace Drameza.Server.PacketLib
             if (this.m_kind == 0x73)
             {
                 Console.WriteLine("1");
-                index = 10;
+                index = _HS_DAT_AREA_I;
                 for (int fieldIndex = 0; fieldIndex < num_fields; fieldIndex++)
                 {
                     if (this.m_rawDataLen < (index + 3))
@@ -200,17 +200,17 @@ namespace Drameza.Server.PacketLib
                         return false;
                     }
                     index += length;
-                    list2.Add(value == 1);
+                    flagList.Add(value == 1);
                 }
                 Console.WriteLine("3");
-                flags = list2.ToArray();
+                flags = flagList.ToArray();
                 error = 0;
                 return true;
             }
             if (this.m_kind == 0x65)
             {
                 Console.WriteLine("error?");
-                index = 10;
+                index = _HS_DAT_AREA_I;
                 if (this.m_rawDataLen < (index + 3))
                 {
                     return false;
@@ -234,13 +234,13 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            index = 10;
+            index = _HS_DAT_AREA_I;
             if (this.m_rawDataLen < (index + 4))
             {
                 return false;
             }
-            int num3 = this.GetLength(index, 4);
-            if (num3 < 0)
+            int delay = this.GetLength(index, 4);
+            if (delay < 0)
             {
                 return false;
             }
@@ -248,7 +248,7 @@ namespace Drameza.Server.PacketLib
             {
                 data.Add("");
             }
-            delayTime = num3;
+            delayTime = delay;
             fields = data.ToArray();
             return true;
         }
@@ -263,28 +263,28 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            int num = 10;
+            int index = _HS_DAT_AREA_I;
             for (int i = 0; i < 4; i++)
             {
-                if (this.m_rawDataLen < (num + 2))
+                if (this.m_rawDataLen < (index + 2))
                 {
                     return false;
                 }
-                int num3 = this.GetLength(num, 2);
-                if (num3 <= 0)
+                int length = this.GetLength(index, 2);
+                if (length <= 0)
                 {
                     return false;
                 }
-                num += 2;
-                if (this.m_rawDataLen < (num + num3))
+                index += 2;
+                if (this.m_rawDataLen < (index + length))
                 {
                     return false;
                 }
-                byte[] bytes = new byte[num3];
-                for (int j = 0; j < num3; j++)
+                byte[] bytes = new byte[length];
+                for (int j = 0; j < length; j++)
                 {
-                    bytes[j] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                    num++;
+                    bytes[j] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                    index++;
                 }
                 switch (i)
                 {
@@ -439,23 +439,23 @@ namespace Drameza.Server.PacketLib
             }
             if (this.m_kind == 0x61)
             {
-                int index = 10;
+                int index = _HS_DAT_AREA_I;
                 if (this.m_rawDataLen < (index + 3))
                 {
                     return false;
                 }
-                int num2 = this.GetLength(index, 3);
-                if (num2 <= 0)
+                int length = this.GetLength(index, 3);
+                if (length <= 0)
                 {
                     return false;
                 }
                 index += 3;
-                if (this.m_rawDataLen < (index + num2))
+                if (this.m_rawDataLen < (index + length))
                 {
                     return false;
                 }
-                byte[] bytes = new byte[num2];
-                for (int i = 0; i < num2; i++)
+                byte[] bytes = new byte[length];
+                for (int i = 0; i < length; i++)
                 {
                     bytes[i] = (byte)this.AnalData(index, this.m_rawBuf[index]);
                     index++;
@@ -467,8 +467,7 @@ namespace Drameza.Server.PacketLib
             }
             if (this.m_kind == 0x6e)
             {
-                int num4 = 10;
-                if (this.m_rawDataLen != num4)
+                if (this.m_rawDataLen != _HS_DAT_AREA_I)
                 {
                     return false;
                 }
@@ -481,19 +480,18 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            int num5 = 10;
-            if (this.m_rawDataLen < (num5 + 3))
+            if (this.m_rawDataLen < (_HS_DAT_AREA_I + 3))
             {
                 return false;
             }
-            int num6 = this.GetLength(num5, 3);
-            if (num6 <= 0)
+            int errorCode = this.GetLength(_HS_DAT_AREA_I, 3);
+            if (errorCode <= 0)
             {
                 return false;
             }
             url = "";
             update = false;
-            error = num6;
+            error = errorCode;
             return true;
         }
 
@@ -507,28 +505,28 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            int num = 10;
+            int index = _HS_DAT_AREA_I;
             for (int i = 0; i < 3; i++)
             {
-                if (this.m_rawDataLen < (num + 2))
+                if (this.m_rawDataLen < (index + 2))
                 {
                     return false;
                 }
-                int num3 = this.GetLength(num, 2);
-                if (num3 <= 0)
+                int length = this.GetLength(index, 2);
+                if (length <= 0)
                 {
                     return false;
                 }
-                num += 2;
-                if (this.m_rawDataLen < (num + num3))
+                index += 2;
+                if (this.m_rawDataLen < (index + length))
                 {
                     return false;
                 }
-                byte[] bytes = new byte[num3];
-                for (int j = 0; j < num3; j++)
+                byte[] bytes = new byte[length];
+                for (int j = 0; j < length; j++)
                 {
-                    bytes[j] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                    num++;
+                    bytes[j] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                    index++;
                 }
                 switch (i)
                 {
@@ -545,16 +543,16 @@ namespace Drameza.Server.PacketLib
                         break;
                 }
             }
-            if (this.m_rawDataLen < (num + 1))
+            if (this.m_rawDataLen < (index + 1))
             {
                 return false;
             }
-            int num4 = this.GetLength(num, 1);
-            if (num4 < 0)
+            int noWait = this.GetLength(index, 1);
+            if (noWait < 0)
             {
                 return false;
             }
-            if (num4 == 1)
+            if (noWait == 1)
             {
                 noWaitB = true;
             }
@@ -598,8 +596,8 @@ namespace Drameza.Server.PacketLib
                 length = this.SetString(this.m_rawDataLen, strArray[index]);
                 this.m_rawDataLen += length;
             }
-            int num2 = noWaitB ? 1 : 0;
-            this.SetLength(this.m_rawDataLen, num2, 1);
+            int noWait = noWaitB ? 1 : 0;
+            this.SetLength(this.m_rawDataLen, noWait, 1);
             this.m_rawDataLen++;
             this.SetEnding();
             if (!this.MakeCommBuf())
@@ -666,23 +664,23 @@ namespace Drameza.Server.PacketLib
             }
             if (this.m_kind == 0x73)
             {
-                int index = 10;
+                int index = _HS_DAT_AREA_I;
                 if (this.m_rawDataLen < (index + 3))
                 {
                     return false;
                 }
-                int num2 = this.GetLength(index, 3);
-                if (num2 <= 0)
+                int length = this.GetLength(index, 3);
+                if (length <= 0)
                 {
                     return false;
                 }
                 index += 3;
-                if (this.m_rawDataLen < (index + num2))
+                if (this.m_rawDataLen < (index + length))
                 {
                     return false;
                 }
-                byte[] bytes = new byte[num2];
-                for (int i = 0; i < num2; i++)
+                byte[] bytes = new byte[length];
+                for (int i = 0; i < length; i++)
                 {
                     bytes[i] = (byte)this.AnalData(index, this.m_rawBuf[index]);
                     index++;
@@ -692,18 +690,18 @@ namespace Drameza.Server.PacketLib
                 {
                     return false;
                 }
-                num2 = this.GetLength(index, 3);
-                if (num2 <= 0)
+                length = this.GetLength(index, 3);
+                if (length <= 0)
                 {
                     return false;
                 }
                 index += 3;
-                if (this.m_rawDataLen < (index + num2))
+                if (this.m_rawDataLen < (index + length))
                 {
                     return false;
                 }
-                bytes = new byte[num2];
-                for (int j = 0; j < num2; j++)
+                bytes = new byte[length];
+                for (int j = 0; j < length; j++)
                 {
                     bytes[j] = (byte)this.AnalData(index, this.m_rawBuf[index]);
                     index++;
@@ -714,38 +712,36 @@ namespace Drameza.Server.PacketLib
             }
             if (this.m_kind == 0x65)
             {
-                int num4 = 10;
-                if (this.m_rawDataLen < (num4 + 3))
+                if (this.m_rawDataLen < (_HS_DAT_AREA_I + 3))
                 {
                     return false;
                 }
-                int num5 = this.GetLength(num4, 3);
-                if (num5 <= 0)
+                int errorCode = this.GetLength(_HS_DAT_AREA_I, 3);
+                if (errorCode <= 0)
                 {
                     return false;
                 }
                 url = "";
                 key = "";
-                error = num5;
+                error = errorCode;
                 return true;
             }
             if (this.m_kind != 0x77)
             {
                 return false;
             }
-            int num6 = 10;
-            if (this.m_rawDataLen < (num6 + 4))
+            if (this.m_rawDataLen < (_HS_DAT_AREA_I + 4))
             {
                 return false;
             }
-            int num7 = this.GetLength(num6, 4);
-            if (num7 < 0)
+            int delay = this.GetLength(_HS_DAT_AREA_I, 4);
+            if (delay < 0)
             {
                 return false;
             }
             url = "";
             key = "";
-            delayTime = num7;
+            delayTime = delay;
             return true;
         }
 
@@ -782,8 +778,8 @@ namespace Drameza.Server.PacketLib
                 length = this.SetString(this.m_rawDataLen, strArray[index]);
                 this.m_rawDataLen += length;
             }
-            int num2 = noWaitB ? 1 : 0;
-            this.SetLength(this.m_rawDataLen, num2, 1);
+            int noWait = noWaitB ? 1 : 0;
+            this.SetLength(this.m_rawDataLen, noWait, 1);
             this.m_rawDataLen++;
             this.SetEnding();
             if (!this.MakeCommBuf())
@@ -806,23 +802,23 @@ namespace Drameza.Server.PacketLib
             }
             if (this.m_kind == 0x73)
             {
-                int index = 10;
+                int index = _HS_DAT_AREA_I;
                 if (this.m_rawDataLen < (index + 3))
                 {
                     return false;
                 }
-                int num2 = this.GetLength(index, 3);
-                if (num2 <= 0)
+                int length = this.GetLength(index, 3);
+                if (length <= 0)
                 {
                     return false;
                 }
                 index += 3;
-                if (this.m_rawDataLen < (index + num2))
+                if (this.m_rawDataLen < (index + length))
                 {
                     return false;
                 }
-                byte[] bytes = new byte[num2];
-                for (int i = 0; i < num2; i++)
+                byte[] bytes = new byte[length];
+                for (int i = 0; i < length; i++)
                 {
                     bytes[i] = (byte)this.AnalData(index, this.m_rawBuf[index]);
                     index++;
@@ -832,18 +828,18 @@ namespace Drameza.Server.PacketLib
                 {
                     return false;
                 }
-                num2 = this.GetLength(index, 3);
-                if (num2 <= 0)
+                length = this.GetLength(index, 3);
+                if (length <= 0)
                 {
                     return false;
                 }
                 index += 3;
-                if (this.m_rawDataLen < (index + num2))
+                if (this.m_rawDataLen < (index + length))
                 {
                     return false;
                 }
-                bytes = new byte[num2];
-                for (int j = 0; j < num2; j++)
+                bytes = new byte[length];
+                for (int j = 0; j < length; j++)
                 {
                     bytes[j] = (byte)this.AnalData(index, this.m_rawBuf[index]);
                     index++;
@@ -854,38 +850,36 @@ namespace Drameza.Server.PacketLib
             }
             if (this.m_kind == 0x65)
             {
-                int num4 = 10;
-                if (this.m_rawDataLen < (num4 + 3))
+                if (this.m_rawDataLen < (_HS_DAT_AREA_I + 3))
                 {
                     return false;
                 }
-                int num5 = this.GetLength(num4, 3);
-                if (num5 <= 0)
+                int errorCode = this.GetLength(_HS_DAT_AREA_I, 3);
+                if (errorCode <= 0)
                 {
                     return false;
                 }
                 ver_major = "";
                 ver_minor = "";
-                error = num5;
+                error = errorCode;
                 return true;
             }
             if (this.m_kind != 0x77)
             {
                 return false;
             }
-            int num6 = 10;
-            if (this.m_rawDataLen < (num6 + 4))
+            if (this.m_rawDataLen < (_HS_DAT_AREA_I + 4))
             {
                 return false;
             }
-            int num7 = this.GetLength(num6, 4);
-            if (num7 < 0)
+            int delay = this.GetLength(_HS_DAT_AREA_I, 4);
+            if (delay < 0)
             {
                 return false;
             }
             ver_major = "";
             ver_minor = "";
-            delayTime = num7;
+            delayTime = delay;
             return true;
         }
 
@@ -1018,54 +1012,54 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            int num = 10;
-            if (this.m_rawDataLen < (num + 2))
+            int index = _HS_DAT_AREA_I;
+            if (this.m_rawDataLen < (index + 2))
             {
                 return false;
             }
-            int num3 = this.GetLength(num, 2);
-            if (num3 <= 0)
+            int length = this.GetLength(index, 2);
+            if (length <= 0)
             {
                 return false;
             }
-            num += 2;
-            if (this.m_rawDataLen < (num + num3))
+            index += 2;
+            if (this.m_rawDataLen < (index + length))
             {
                 return false;
             }
-            byte[] bytes = new byte[num3];
-            for (int i = 0; i < num3; i++)
+            byte[] bytes = new byte[length];
+            for (int i = 0; i < length; i++)
             {
-                bytes[i] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                num++;
+                bytes[i] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                index++;
             }
             uniqueID = System.Text.Encoding.ASCII.GetString(bytes);
-            if (this.m_rawDataLen < (num + 2))
+            if (this.m_rawDataLen < (index + 2))
             {
                 return false;
             }
-            num3 = this.GetLength(num, 2);
-            if (num3 <= 0)
+            length = this.GetLength(index, 2);
+            if (length <= 0)
             {
                 return false;
             }
-            num += 2;
-            if (this.m_rawDataLen < (num + num3))
+            index += 2;
+            if (this.m_rawDataLen < (index + length))
             {
                 return false;
             }
-            bytes = new byte[num3];
-            for (int j = 0; j < num3; j++)
+            bytes = new byte[length];
+            for (int j = 0; j < length; j++)
             {
-                bytes[j] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                num++;
+                bytes[j] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                index++;
             }
             curPatch = System.Text.Encoding.ASCII.GetString(bytes);
-            if (this.m_rawDataLen < (num + 1))
+            if (this.m_rawDataLen < (index + 1))
             {
                 return false;
             }
-            if (this.AnalData(num, this.m_rawBuf[num]) == 1)
+            if (this.AnalData(index, this.m_rawBuf[index]) == 1)
             {
                 flag = true;
             }
@@ -1124,75 +1118,75 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            int num = 10;
-            if (this.m_rawDataLen < (num + 2))
+            int index = _HS_DAT_AREA_I;
+            if (this.m_rawDataLen < (index + 2))
             {
                 return false;
             }
-            int num3 = this.GetLength(num, 2);
-            if (num3 <= 0)
+            int length = this.GetLength(index, 2);
+            if (length <= 0)
             {
                 return false;
             }
-            num += 2;
-            if (this.m_rawDataLen < (num + num3))
+            index += 2;
+            if (this.m_rawDataLen < (index + length))
             {
                 return false;
             }
-            byte[] bytes = new byte[num3];
-            for (int i = 0; i < num3; i++)
+            byte[] bytes = new byte[length];
+            for (int i = 0; i < length; i++)
             {
-                bytes[i] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                num++;
+                bytes[i] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                index++;
             }
             uniqueID = System.Text.Encoding.ASCII.GetString(bytes);
-            if (this.m_rawDataLen < (num + 2))
+            if (this.m_rawDataLen < (index + 2))
             {
                 return false;
             }
-            num3 = this.GetLength(num, 2);
-            if (num3 <= 0)
+            length = this.GetLength(index, 2);
+            if (length <= 0)
             {
                 return false;
             }
-            num += 2;
-            if (this.m_rawDataLen < (num + num3))
+            index += 2;
+            if (this.m_rawDataLen < (index + length))
             {
                 return false;
             }
-            bytes = new byte[num3];
-            for (int j = 0; j < num3; j++)
+            bytes = new byte[length];
+            for (int j = 0; j < length; j++)
             {
-                bytes[j] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                num++;
+                bytes[j] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                index++;
             }
             curPatch = System.Text.Encoding.ASCII.GetString(bytes);
-            if (this.m_rawDataLen < (num + 2))
+            if (this.m_rawDataLen < (index + 2))
             {
                 return false;
             }
-            num3 = this.GetLength(num, 2);
-            if (num3 <= 0)
+            length = this.GetLength(index, 2);
+            if (length <= 0)
             {
                 return false;
             }
-            num += 2;
-            if (this.m_rawDataLen < (num + num3))
+            index += 2;
+            if (this.m_rawDataLen < (index + length))
             {
                 return false;
             }
-            bytes = new byte[num3];
-            for (int k = 0; k < num3; k++)
+            bytes = new byte[length];
+            for (int k = 0; k < length; k++)
             {
-                bytes[k] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                num++;
+                bytes[k] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                index++;
             }
             newPatch = System.Text.Encoding.ASCII.GetString(bytes);
-            if (this.m_rawDataLen < (num + 1))
+            if (this.m_rawDataLen < (index + 1))
             {
                 return false;
             }
-            if (this.AnalData(num, this.m_rawBuf[num]) == 1)
+            if (this.AnalData(index, this.m_rawBuf[index]) == 1)
             {
                 flag = true;
             }
@@ -1279,75 +1273,75 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            int num = 10;
-            if (this.m_rawDataLen < (num + 2))
+            int index = _HS_DAT_AREA_I;
+            if (this.m_rawDataLen < (index + 2))
             {
                 return false;
             }
-            int num3 = this.GetLength(num, 2);
-            if (num3 <= 0)
+            int length = this.GetLength(index, 2);
+            if (length <= 0)
             {
                 return false;
             }
-            num += 2;
-            if (this.m_rawDataLen < (num + num3))
+            index += 2;
+            if (this.m_rawDataLen < (index + length))
             {
                 return false;
             }
-            byte[] bytes = new byte[num3];
-            for (int i = 0; i < num3; i++)
+            byte[] bytes = new byte[length];
+            for (int i = 0; i < length; i++)
             {
-                bytes[i] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                num++;
+                bytes[i] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                index++;
             }
             uniqueID = System.Text.Encoding.ASCII.GetString(bytes);
-            if (this.m_rawDataLen < (num + 2))
+            if (this.m_rawDataLen < (index + 2))
             {
                 return false;
             }
-            num3 = this.GetLength(num, 2);
-            if (num3 <= 0)
+            length = this.GetLength(index, 2);
+            if (length <= 0)
             {
                 return false;
             }
-            num += 2;
-            if (this.m_rawDataLen < (num + num3))
+            index += 2;
+            if (this.m_rawDataLen < (index + length))
             {
                 return false;
             }
-            bytes = new byte[num3];
-            for (int j = 0; j < num3; j++)
+            bytes = new byte[length];
+            for (int j = 0; j < length; j++)
             {
-                bytes[j] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                num++;
+                bytes[j] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                index++;
             }
             curPatch = System.Text.Encoding.ASCII.GetString(bytes);
-            if (this.m_rawDataLen < (num + 2))
+            if (this.m_rawDataLen < (index + 2))
             {
                 return false;
             }
-            num3 = this.GetLength(num, 2);
-            if (num3 <= 0)
+            length = this.GetLength(index, 2);
+            if (length <= 0)
             {
                 return false;
             }
-            num += 2;
-            if (this.m_rawDataLen < (num + num3))
+            index += 2;
+            if (this.m_rawDataLen < (index + length))
             {
                 return false;
             }
-            bytes = new byte[num3];
-            for (int k = 0; k < num3; k++)
+            bytes = new byte[length];
+            for (int k = 0; k < length; k++)
             {
-                bytes[k] = (byte)this.AnalData(num, this.m_rawBuf[num]);
-                num++;
+                bytes[k] = (byte)this.AnalData(index, this.m_rawBuf[index]);
+                index++;
             }
             newPatch = System.Text.Encoding.ASCII.GetString(bytes);
-            if (this.m_rawDataLen < (num + 1))
+            if (this.m_rawDataLen < (index + 1))
             {
                 return false;
             }
-            if (this.AnalData(num, this.m_rawBuf[num]) == 1)
+            if (this.AnalData(index, this.m_rawBuf[index]) == 1)
             {
                 flag = true;
             }
@@ -1370,7 +1364,7 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            int index = 10;
+            int index = _HS_DAT_AREA_I;
             if (this.m_rawDataLen < (index + 3))
             {
                 return false;
@@ -1414,17 +1408,17 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            int index = 10;
+            int index = _HS_DAT_AREA_I;
             if (this.m_rawDataLen < (index + 4))
             {
                 return false;
             }
-            int num2 = this.GetLength(index, 4);
-            if (num2 < 0)
+            int value = this.GetLength(index, 4);
+            if (value < 0)
             {
                 return false;
             }
-            delay = num2;
+            delay = value;
             return true;
         }
 
@@ -1475,13 +1469,13 @@ namespace Drameza.Server.PacketLib
                 return -1;
             }
             int index = 0;
-            int num2 = 0;
+            int length = 0;
             for (index = 0; index < 4; index++)
             {
-                int num4 = this.AnalNumChar(this.CommBuf[index]);
-                num2 = (num2 * 10) + num4;
+                int digit = this.AnalNumChar(this.CommBuf[index]);
+                length = (length * 10) + digit;
             }
-            this.m_length = num2;
+            this.m_length = length;
             this.m_code = this.AnalNumChar(this.CommBuf[_HS_CLS_AREA_I]);
             switch ((this.m_code % 5))
             {
@@ -1542,8 +1536,8 @@ namespace Drameza.Server.PacketLib
             for (int j = 8; j < this.m_commDataLen; )
             {
                 byte buf;
-                int num2 = this.AnalCommData(this.CommBuf[j], this.CommBuf[j + 1], out buf);
-                j += num2;
+                int count = this.AnalCommData(this.CommBuf[j], this.CommBuf[j + 1], out buf);
+                j += count;
                 this.m_rawBuf[this.m_rawDataLen] = buf;
                 this.m_rawDataLen++;
             }
@@ -1577,13 +1571,13 @@ namespace Drameza.Server.PacketLib
             {
                 return -1;
             }
-            int num2 = 0;
+            int total = 0;
             for (int i = 0; i < width; i++)
             {
-                int num4 = this.AnalNumChar(this.m_rawBuf[i]);
-                num2 = (num2 * 10) + num4;
+                int digit = this.AnalNumChar(this.m_rawBuf[i]);
+                total = (total * 10) + digit;
             }
-            return num2;
+            return total;
         }
 
         private bool SetLength(int idx, int len, int width)
@@ -1592,14 +1586,14 @@ namespace Drameza.Server.PacketLib
             {
                 return false;
             }
-            int num = (idx + width) - 1;
+            int index = (idx + width) - 1;
             for (int i = 0; i < width; i++)
             {
-                int num3 = len % 10;
-                int data = this.MakeNumChar(num3);
-                this.m_rawBuf[num] = (byte)this.MakeData(num, (byte)data);
+                int digit = len % 10;
+                int data = this.MakeNumChar(digit);
+                this.m_rawBuf[index] = (byte)this.MakeData(index, (byte)data);
                 len /= 10;
-                num--;
+                index--;
             }
             return true;
         }
@@ -1610,14 +1604,14 @@ namespace Drameza.Server.PacketLib
             {
                 return -1;
             }
-            int num = 0;
+            int value = 0;
             for (int i = 0; i < width; i++)
             {
                 int ch = this.AnalData(idx + i, this.m_rawBuf[idx + i]);
-                int num3 = this.AnalNumChar(ch);
-                num = (num * 10) + num3;
+                int digit = this.AnalNumChar(ch);
+                value = (value * 10) + digit;
             }
-            return num;
+            return value;
         }
 
         private int SetString(int idx, string str)
@@ -1648,15 +1642,15 @@ namespace Drameza.Server.PacketLib
 
         private int SetByteData(int idx, byte[] dat, int len)
         {
-            int num = 0;
-            while (num < len)
+            int count = 0;
+            while (count < len)
             {
-                byte ch = dat[num];
+                byte ch = dat[count];
                 this.m_rawBuf[idx] = (byte)this.MakeData(idx, ch);
                 idx++;
-                num++;
+                count++;
             }
-            return num;
+            return count;
         }
 
         private void SetCode()
@@ -1695,8 +1689,8 @@ namespace Drameza.Server.PacketLib
                 case 3:
                     for (index = 0; index < 3; index++)
                     {
-                        int num6 = this.Selector(0xbc);
-                        int num8 = (num6 < 0x5e) ? (0x21 + num6) : (0xa1 + (num6 - 0x5e));
+                        int _HS_DAT_AREA_I = this.Selector(0xbc);
+                        int num8 = (_HS_DAT_AREA_I < 0x5e) ? (0x21 + _HS_DAT_AREA_I) : (0xa1 + (_HS_DAT_AREA_I - 0x5e));
                         this.m_cd[index] = num8;
                         this.m_rawBuf[_HS_CD1_AREA_I + index] = (byte)num8;
                     }
@@ -2006,13 +2000,13 @@ namespace Drameza.Server.PacketLib
             {
                 byte ch;
                 byte ch2;
-                int num2 = this.MakeCommData(this.m_rawBuf[j], out ch, out ch2);
-                if (num2 == 1)
+                int count = this.MakeCommData(this.m_rawBuf[j], out ch, out ch2);
+                if (count == 1)
                 {
                     this.CommBuf[this.m_commDataLen++] = ch;
                     continue;
                 }
-                if (num2 == 2)
+                if (count == 2)
                 {
                     this.CommBuf[this.m_commDataLen++] = ch;
                     this.CommBuf[this.m_commDataLen++] = ch2;
@@ -2066,19 +2060,19 @@ namespace Drameza.Server.PacketLib
                 {
                     num5 = num5 >> 1;
                 }
-                int num6 = 1 << ((8 - s) - n);
+                int _HS_DAT_AREA_I = 1 << ((8 - s) - n);
                 for (num2 = 0; num2 < n; num2++)
                 {
                     if ((dat & num5) == 0)
                     {
-                        num &= ~num6;
+                        num &= ~_HS_DAT_AREA_I;
                     }
                     else
                     {
-                        num |= num6;
+                        num |= _HS_DAT_AREA_I;
                     }
                     num5 = num5 >> 1;
-                    num6 = num6 << 1;
+                    _HS_DAT_AREA_I = _HS_DAT_AREA_I << 1;
                 }
             }
             return (num & 0xff);
@@ -2140,8 +2134,8 @@ namespace Drameza.Server.PacketLib
             else if ((num3 >= 0x30) && (num3 <= 0x3f))
             {
                 num = 0x30 + ((num3 >> 4) & 15);
-                int num6 = this.MakeLeadChar(num3 & 15);
-                num5 = num6 + (num3 & 15);
+                int _HS_DAT_AREA_I = this.MakeLeadChar(num3 & 15);
+                num5 = _HS_DAT_AREA_I + (num3 & 15);
                 num2 = 2;
             }
             else
