@@ -119,8 +119,8 @@ namespace VelroRio.Updater.Page
 
 		private void SetUpdateEndProductItem()
 		{
-			UpdateMain updateCore    = UpdateCore.GetInstance().GetServer();
-			ArrayList  updateCategory = updateCore.GetUpdateList();
+			UpdateMain updateServer  = UpdateCore.GetInstance().GetServer();
+			ArrayList  updateCategory = updateServer.GetUpdateList();
 
 			foreach ( object item in updateCategory )
 			{
@@ -140,8 +140,8 @@ namespace VelroRio.Updater.Page
 
 		private void SetNoUpdateEndProductItem()
 		{
-			UpdateMain updateCore      = UpdateCore.GetInstance().GetServer();
-			ArrayList  installCategory = updateCore.GetInstallList();
+			UpdateMain updateServer    = UpdateCore.GetInstance().GetServer();
+			ArrayList  installCategory = updateServer.GetInstallList();
 
 			// Unlike the update list, the install list is checked for null before use.
 			if ( installCategory != null )

@@ -95,10 +95,10 @@ namespace VelroRio.Updater.Page
 				return;
 			}
 
-			UpdateMain updateCore = UpdateCore.GetInstance().GetServer();
+			UpdateMain updateServer = UpdateCore.GetInstance().GetServer();
 
 			// 미리 업데이트 체크.
-			UpdateServerResult result = updateCore.IsPrepareDoUpdate();
+			UpdateServerResult result = updateServer.IsPrepareDoUpdate();
 			// Any result other than None means the engine cannot start the update; the flag is
 			// cleared so the user can retry.
 			if( result != UpdateServerResult.None )
@@ -122,8 +122,8 @@ namespace VelroRio.Updater.Page
 		/// </summary>
 		private void SetUpdateProductItem()
 		{
-			UpdateMain updateCore    = UpdateCore.GetInstance().GetServer();
-			System.Collections.ArrayList updateCategory = updateCore.GetUpdateList();
+			UpdateMain updateServer  = UpdateCore.GetInstance().GetServer();
+			System.Collections.ArrayList updateCategory = updateServer.GetUpdateList();
 
 			foreach ( object item in updateCategory )
 			{
